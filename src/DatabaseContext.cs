@@ -91,8 +91,10 @@ namespace Step.Database
                 DbMigrator dbMigrator = new DbMigrator(new Configuration());
                 // Update runs only when pending migrations exist, so an up-to-date database costs
                 // one history query and nothing else.
+                // Entity Framework skips Seed when an automatic migration follows the explicit ones;
+                // the second Update finds the model up to date and runs it.
                 if (dbMigrator.GetPendingMigrations().Any())
-                { dbMigrator.Update(); }
+                { dbMigrator.Update(); dbMigrator.Update(); }
 
                 // This call must come after the database is migrated, because it reads and writes
                 // the machines and users tables, and after the server ini file has been loaded,
@@ -184,7 +186,7 @@ namespace Step.Database
                             ServerConfig.MachineConfig.MachineId, "taldaren.ut", "<ut-password>", "taldaren", "ut", new CultureInfo(TaldarenLanguageCodeString.it.ToString()), Constants.ROLE_IDS.UT
                         );
                         usersController.CreateTaldarenDefaultUserIfNotExists(
-                            ServerConfig.MachineConfig.MachineId, "admin", "admin", "customer", "admin", ServerConfig.ServerStartupConfig.Language, Constants.ROLE_IDS.ADMIN
+                            ServerConfig.MachineConfig.MachineId, "admin", "admin", "customer", "admin", ServerConfig.ServerStartupConfig.Language, Constants.ROLE_IDS.ADMINISTRATOR
                         );
                         usersController.CreateTaldarenDefaultUserIfNotExists(
                             ServerConfig.MachineConfig.MachineId, "operator", "operator", "customer", "operator", ServerConfig.ServerStartupConfig.Language, Constants.ROLE_IDS.OPERATOR

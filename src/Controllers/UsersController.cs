@@ -172,7 +172,7 @@ namespace Step.Database.Controllers
         /// Idempotent: the user and its machine link are each created only if absent, and an
         /// existing link keeps its role.
         /// </summary>
-        public void CreateCmsDefaultUserIfNotExists(int machineId, string username, string password, string name, string lastname, CultureInfo info, Constants.ROLE_IDS roleId)
+        public void CreateTaldarenDefaultUserIfNotExists(int machineId, string username, string password, string name, string lastname, CultureInfo info, Constants.ROLE_IDS roleId)
         {
             UserModel user = FindByUsername(username);
             if (user == null)

@@ -204,7 +204,7 @@ namespace Step.Database.Migrations
                         machine_id = c.Int(nullable: false),
                         user_id = c.Int(nullable: false),
                         role_id = c.Int(nullable: false),
-                        default = c.Int(nullable: false),
+                        @default = c.Int(nullable: false),
                     })
                 .PrimaryKey(t => t.id)
                 .ForeignKey("dbo.machine", t => t.machine_id)
