@@ -31,7 +31,7 @@ namespace Step.Database.Tests
         [Fact]
         public void SecondStartFindsTheSameMachineRenamesItAndCreatesNothingTwice()
         {
-            TestDatabase.EnsureStarted();
+            Assert.True(TestDatabase.StartNew());
             int machineId = ServerConfig.MachineConfig.MachineId;
             ServerConfig.NcConfig.NcName = "Renamed machine";
 

@@ -33,7 +33,7 @@ namespace Step.Database.Controllers
         {
             // Grouping by MachineUserId keeps one entry per machine user, even if that user holds
             // several sessions.
-            List<MachineUserModel> machineUser = dbCtx.Sessions.Include("MachineUser").Select(x => x.MachineUser).GroupBy(x => x.MachineUserId).Select(x => x.FirstOrDefault()).ToList();
+            List<MachineUserModel> machineUser = dbCtx.Sessions.Include("MachineUser").Select(x => x.MachineUser).AsEnumerable().GroupBy(x => x.MachineUserId).Select(x => x.FirstOrDefault()).ToList();
             return machineUser;
         }
 

@@ -217,7 +217,7 @@ namespace Step.Database.Controllers
                         LastName = x.Users.LastName,
                         Username = x.Users.Username
                     })
-                    .GroupBy(elem => elem.Id)
+                    .AsEnumerable().GroupBy(elem => elem.Id)
                     .Select(group => group.First())
                     .ToList();
             }
