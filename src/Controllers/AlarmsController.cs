@@ -58,7 +58,7 @@ namespace Step.Database.Controllers
                                                 .Where(x => 
                                                         (x.TimeStamp >= startDate && x.TimeStamp <= endDate) && 
                                                         (sources.Contains(x.Source)) &&
-                                                        ((ifNoUser && x.Users.Count() == 0) || (x.Users.Any(y => userIds.Any(z => z == y.UserId)))) &&
+                                                        ((ifNoUser && x.Users.Count() == 0) || (x.Users.Any(y => userIds.Contains(y.UserId)))) &&
                                                             (
                                                                 (x.Source == ALARM_SOURCE.NC && ncAlarmDescIds.Contains((int)x.AlarmDescriptionId)) ||
                                                                 (x.Source == ALARM_SOURCE.PLC && plcAlarmDescIds.Contains(x.AlarmId))
