@@ -19,10 +19,10 @@ namespace Step.Database.Tests
         public const string Name = "step_test";
         private static bool started;
 
-        public static void Configure()
+        public static void Configure(string name = Name)
         {
             DatabaseContext.CONNECTION_STRING = (Environment.GetEnvironmentVariable("STEP_CONNECTION_STRING")
-                ?? "Server=localhost;Database=step;Uid=root;Pwd=root;").Replace("Database=step;", "Database=" + Name + ";");
+                ?? "Server=localhost;Database=step;Uid=root;Pwd=root;").Replace("Database=step;", "Database=" + name + ";");
             ServerConfig.NcConfig.NcName = "Test machine";
             ServerConfig.ServerStartupConfig.Language = new CultureInfo("en");
             ServerConfig.ServerStartupConfig.MaxAlarmsRows = 10000;
@@ -35,14 +35,15 @@ namespace Step.Database.Tests
         }
 
         /// <summary>
-        /// Drops the test database and starts on the empty server.
+        /// Drops the test database and starts on the empty server; a test that starts another
+        /// database leaves the test database to be started anew.
         /// </summary>
-        public static bool StartNew()
+        public static bool StartNew(string name = Name)
         {
-            Configure();
-            Execute("DROP DATABASE IF EXISTS " + Name);
-            started = DatabaseContext.SetUpDbConnectionAndDbConfig();
-            return started;
+            Configure(name);
+            Execute("DROP DATABASE IF EXISTS " + name);
+            started = DatabaseContext.SetUpDbConnectionAndDbConfig() && name == Name;
+            return name == Name ? started : true;
         }
 
         public static void EnsureStarted()

@@ -484,7 +484,7 @@ namespace Step.Database.Controllers
             foreach (DbNcToolModel tool in tools)
             {
                 DbNcToolModel t = dbCtx.Tools.Where(x => x.ToolId == tool.ToolId).FirstOrDefault();
-                t = tool;
+                dbCtx.Entry(t).CurrentValues.SetValues(tool);
             }
             dbCtx.SaveChanges();
         }

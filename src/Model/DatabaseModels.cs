@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Globalization;
+using Newtonsoft.Json;
 using Step.Model.Constants;
 
 namespace Step.Model.DatabaseModels
@@ -225,6 +226,10 @@ namespace Step.Model.DatabaseModels
         public virtual UserModel User { get; set; }
     }
 
+    /// <summary>
+    /// The tool table travels between machines as JSON of flat lists (DTOExportToolTableModel),
+    /// so its navigations stay out of it.
+    /// </summary>
     [Table("family")]
     public class DbNcFamilyModel
     {
@@ -238,6 +243,7 @@ namespace Step.Model.DatabaseModels
         public int LeftSize { get; set; }
         [Column("cooling")]
         public byte CoolingByte { get; set; }
+        [JsonIgnore]
         public virtual ICollection<DbNcToolModel> Tools { get; set; }
     }
 
@@ -258,8 +264,10 @@ namespace Step.Model.DatabaseModels
         public short OffsetId2 { get; set; }
         [Column("offset_id3")]
         public short OffsetId3 { get; set; }
+        [JsonIgnore]
         [ForeignKey(nameof(FamilyId))]
         public virtual DbNcFamilyModel Family { get; set; }
+        [JsonIgnore]
         [ForeignKey(nameof(ShankId))]
         public virtual DbNcShankModel Shank { get; set; }
     }
@@ -287,8 +295,10 @@ namespace Step.Model.DatabaseModels
         public int? Balluf { get; set; }
         [Column("magazine_position_type")]
         public int MagazinePositionType { get; set; }
+        [JsonIgnore]
         [ForeignKey(nameof(MagazineId) + "," + nameof(PositionId))]
         public virtual DbNcMagazinePositionModel MagazinePosition { get; set; }
+        [JsonIgnore]
         public virtual ICollection<DbNcToolModel> Tools { get; set; }
     }
 
