@@ -9,10 +9,7 @@ namespace Step.Database
 
         public enum ERROR_LEVEL
         {
-            INFO,
-            WARNING,
-            ERROR,
-            FATAL
+            ERROR
         }
 
         /// <summary>

@@ -53,13 +53,7 @@ namespace Step.Model.DTOModels.AlarmModels
                 Id = note.NoteId,
                 DateTime = note.DateTime,
                 Message = note.Message,
-                User = note.User == null ? null : new DTOMessageUserModel
-                {
-                    Id = note.User.UserId,
-                    FirstName = note.User.FirstName,
-                    LastName = note.User.LastName,
-                    Username = note.User.Username
-                }
+                User = (DTOMessageUserModel)note.User
             };
         }
     }

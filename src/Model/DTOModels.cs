@@ -81,7 +81,6 @@ namespace Step.Model.DTOModels
     {
         public string Title { get; set; }
         public string Text { get; set; }
-        public DateTime Date { get; set; }
     }
 }
 

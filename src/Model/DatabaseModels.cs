@@ -435,5 +435,10 @@ namespace Step.Model.DatabaseModels
         public string FirstName { get; set; }
         public string LastName { get; set; }
         public string Username { get; set; }
+
+        public static explicit operator DTOMessageUserModel(UserModel user)
+        {
+            return user == null ? null : new DTOMessageUserModel { Id = user.UserId, FirstName = user.FirstName, LastName = user.LastName, Username = user.Username };
+        }
     }
 }

@@ -5,9 +5,6 @@ namespace Step.Model
     /// </summary>
     public enum TaldarenLanguageCodeString
     {
-        it,
-        en,
-        de,
-        fr
+        it
     }
 }
