@@ -42,8 +42,9 @@ namespace Step.Database.Tests
         {
             Configure(name);
             Execute("DROP DATABASE IF EXISTS " + name);
-            started = DatabaseContext.SetUpDbConnectionAndDbConfig() && name == Name;
-            return name == Name ? started : true;
+            bool done = DatabaseContext.SetUpDbConnectionAndDbConfig();
+            started = done && name == Name;
+            return done;
         }
 
         public static void EnsureStarted()
