@@ -3,16 +3,6 @@ using Step.Model.DatabaseModels;
 
 namespace Step.Model.DTOModels.MaintenanceModels
 {
-    public class DTONewMaintenanceModel
-    {
-        public string Title { get; set; }
-        public string Description { get; set; }
-        public double Interval { get; set; }
-        public double Deadline { get; set; }
-        public Step.Database.Constants.MAINTENANCE_TYPE Type { get; set; }
-        public Step.Database.Constants.MAINTENANCE_UNIT_OF_MEASURE UnitOfMeasure { get; set; }
-    }
-
     public class DTOUpdateMaintenanceModel
     {
         public string Title { get; set; }
@@ -20,6 +10,14 @@ namespace Step.Model.DTOModels.MaintenanceModels
         public double Interval { get; set; }
         public double Deadline { get; set; }
         public Step.Database.Constants.MAINTENANCE_UNIT_OF_MEASURE UnitOfMeasure { get; set; }
+    }
+
+    /// <summary>
+    /// A new maintenance also chooses its type, which an update leaves as it is.
+    /// </summary>
+    public class DTONewMaintenanceModel : DTOUpdateMaintenanceModel
+    {
+        public Step.Database.Constants.MAINTENANCE_TYPE Type { get; set; }
     }
 
     public class DTOPerformModel
