@@ -59,6 +59,16 @@ namespace Step.Database.Tests
                     maintenances.Delete(own);
                 Assert.Equal(100, maintenances.Create(NewMaintenance("First"), userId).MaintenanceId);
                 Assert.Equal(101, maintenances.Create(NewMaintenance("Second"), userId).MaintenanceId);
+                try
+                {
+                    foreach (var any in maintenances.FindAll().ToList())
+                        maintenances.Delete(any);
+                    Assert.Equal(100, maintenances.Create(NewMaintenance("Alone"), userId).MaintenanceId);
+                }
+                finally
+                {
+                    maintenances.CheckDifferencesFromDbAndXml();
+                }
             }
         }
 

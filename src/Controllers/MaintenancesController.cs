@@ -100,7 +100,7 @@ namespace Step.Database.Controllers
 
         private int GetUserMaintenanceId(IEnumerable<MaintenanceModel> maintenances)
         {
-            int res = maintenances.Select(x => x.MaintenanceId).Max();
+            int res = maintenances.Select(x => x.MaintenanceId).DefaultIfEmpty().Max();
             
             if (res < 100)
                 return 100;
