@@ -137,7 +137,7 @@ namespace Step.Database.Tests
         {
             QueueController.PartProgramQueue.Clear();
             QueueController.PartProgramQueue[1] = new List<DTOQueueModel> { Item(5, QUEUE_ITEM_STATUS.SETUP), Item(7, QUEUE_ITEM_STATUS.WAITING), Item(9, QUEUE_ITEM_STATUS.RUNNING) };
-            QueueController.PartProgramQueue[2] = new List<DTOQueueModel> { Item(4, QUEUE_ITEM_STATUS.WAITING), Item(6, QUEUE_ITEM_STATUS.WAITING) };
+            QueueController.PartProgramQueue[2] = new List<DTOQueueModel> { Item(4, QUEUE_ITEM_STATUS.SETUP), Item(6, QUEUE_ITEM_STATUS.WAITING), Item(8, QUEUE_ITEM_STATUS.WAITING) };
             using (var queue = new QueueController())
             {
                 queue.UpdateQueueIdsAndSave(1);
@@ -146,7 +146,7 @@ namespace Step.Database.Tests
             Restore();
             Assert.Equal(new[] { 1, 2, 3 }, QueueController.PartProgramQueue[1].Select(i => i.Id).ToArray());
             Assert.Equal(2, QueueController.QueueRunningIndexes[1]);
-            Assert.Equal(0, QueueController.QueueRunningIndexes[2]);
+            Assert.Equal(1, QueueController.QueueRunningIndexes[2]);
         }
 
         [Fact]

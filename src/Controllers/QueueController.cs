@@ -75,8 +75,8 @@ namespace Step.Database.Controllers
         public void ReadAndPopulateQueue()
         {
             var tableItems = dbCtx.Queue.ToList();
-            // gets set to true once the first non-setup item is encountered.
-            bool setupDone = false;
+            // holds each process whose first non-setup item has been encountered.
+            var setupDone = new HashSet<int>();
             foreach (var item in tableItems)
             {
                 // Create a new slot in the dictionary if the key(i.e process) isn't present.
@@ -91,18 +91,17 @@ namespace Step.Database.Controllers
                     RemainingReps = item.RemainingReps,
                     Status = (Model.Constants.QUEUE_ITEM_STATUS)item.Status
                 });
-                // Set the index of the queue to the current item if the item isn't the setup program and the setupDone flag is false.
-                if (item.Status != 3 && !setupDone)
+                // Set the index of the queue to the current item if the item isn't the setup program and its process isn't in setupDone.
+                if (item.Status != 3 && !setupDone.Contains(item.Process))
                 {
                     // Id is 1-based and the running index is 0-based, so Id 3 restores as index 2.
                     // This relies on Ids matching list positions, which UpdateQueueIdsAndSave
                     // keeps by renumbering before saving.
                     QueueRunningIndexes[item.Process] = item.Id - 1;
-                    setupDone = true;
+                    setupDone.Add(item.Process);
                 }
                 // Runs after the setup check, so a status-1 item overrides the first non-setup
-                // position. setupDone is shared across all processes, so only the first non-setup
-                // item in the whole table sets an index this way.
+                // position of its process.
                 if (item.Status == 1) QueueRunningIndexes[item.Process] = item.Id - 1;
             }
         }
