@@ -64,6 +64,7 @@ namespace Step.Database.Tests
                 alarms.InsertNewNcAlarmDescriptions(new List<AlarmDescriptionsModel> { new AlarmDescriptionsModel { AlarmId = 10, Title = "Other text" }, new AlarmDescriptionsModel { AlarmId = 12, Title = "New" } });
                 Assert.Equal(4, alarms.CountRows());
                 Assert.Equal(2, alarms.GetAlarmsData(2).Pages);
+                Assert.Equal(2, alarms.GetAlarmsData(3).Pages);
                 Assert.Equal(Day, alarms.GetAlarmsData(3).FirstDate);
                 Assert.Equal(ALARM_SOURCE.PLC, alarms.FindById(501, ALARM_SOURCE.PLC).Source);
                 Assert.Null(alarms.FindById(501, ALARM_SOURCE.NC));

@@ -169,7 +169,10 @@ namespace Step.Database.Tests
                 tools.AddTool(new DTONewNcToolModel { FamilyId = 1, ShankId = 1 }, 1);
                 tools.AddTool(new DTONewNcToolModel { FamilyId = 2 }, 2);
                 export = JsonConvert.DeserializeObject<DTOExportToolTableModel>(JsonConvert.SerializeObject(tools.GetExportData()));
+                tools.UpdateToolsData(new List<DbNcToolModel>());
             }
+            using (var tools = new NcToolManagerController())
+                Assert.Equal(new int?[] { 1, 1 }, new int?[] { tools.FindShank(1).MagazineId, tools.FindShank(1).PositionId });
             Assert.All(export.Shanks, s => Assert.Equal(new object[] { null, null, null, null }, new object[] { s.MagazineId, s.PositionId, s.OriginMagazineId, s.OriginPositionId }));
 
             Assert.True(TestDatabase.StartNew(TestDatabase.Name + "_import"));

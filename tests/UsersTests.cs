@@ -84,6 +84,9 @@ namespace Step.Database.Tests
                 var created = users.Create(NewName("twice"), "secret", "A", "B", new CultureInfo("en"));
                 var otherMachine = TestDatabase.Execute("INSERT INTO @db.machine (name, unique_id) VALUES ('other', 'other'); SELECT LAST_INSERT_ID()");
                 links.Create(Convert.ToInt32(otherMachine), created.Id, (int)Constants.ROLE_IDS.OPERATOR);
+                string elsewhere = NewName("elsewhere");
+                users.CreateTaldarenDefaultUserIfNotExists(Convert.ToInt32(otherMachine), elsewhere, "pw", "A", "B", new CultureInfo("en"), Constants.ROLE_IDS.OPERATOR);
+                Assert.DoesNotContain(users.GetUserList(), u => u.Username == elsewhere);
                 var messageUsers = users.GetMessageUserList();
                 Assert.Single(messageUsers, u => u.Id == created.Id);
                 Assert.Equal(messageUsers.Count, messageUsers.Select(u => u.Id).Distinct().Count());
@@ -139,6 +142,7 @@ namespace Step.Database.Tests
                 Assert.Equal(30, links.GetUserRoleData(machineId, admin).Level);
                 Assert.True(links.UserIsCmsAdmin(machineId, service));
                 Assert.False(links.UserIsCmsAdmin(machineId, admin));
+                Assert.False(links.UserIsCmsAdmin(machineId + 1000, admin));
                 Assert.True(links.RoleIsAdminOrHigher((int)Constants.ROLE_IDS.ADMINISTRATOR));
                 Assert.False(links.RoleIsAdminOrHigher((int)Constants.ROLE_IDS.OPERATOR));
                 Assert.False(links.RoleIsAdminOrHigher(999));
@@ -178,6 +182,8 @@ namespace Step.Database.Tests
                 Assert.Single(holders, m => m.MachineUserId == linkId);
                 Assert.Contains(holders, m => m.MachineUserId == operatorLink);
 
+                sessions.DeleteSessionsByUserAndMachineId(machineId + 1000, created.Id);
+                Assert.NotNull(sessions.FindSessionByToken(token));
                 sessions.DeleteSessionsByUserAndMachineId(machineId, created.Id);
                 Assert.Null(sessions.FindSessionByToken(token));
                 sessions.DeleteUserSessions(operatorLink);

@@ -106,9 +106,9 @@ namespace Step.Database.Controllers
 
         public DTOAlarmsData GetAlarmsData(int pageSize)
         {
-            // Integer division drops a partial last page here, unlike GetPaginatedWithFilter: 45
-            // rows with pageSize 20 gives 2. A pageSize of zero throws.
-            int totalPages = dbCtx.AlarmOccurrences.Count() / pageSize;
+            // A partial last page counts, as in GetPaginatedWithFilter: 45 rows with pageSize 20
+            // gives 3. A pageSize of zero throws.
+            int totalPages = (dbCtx.AlarmOccurrences.Count() + pageSize - 1) / pageSize;
             // With no ordering, which row counts as first is up to the database. On an empty table
             // the current time is reported instead.
             AlarmOccurrencesModel firstAlarm = dbCtx.AlarmOccurrences.FirstOrDefault();

@@ -75,9 +75,8 @@ namespace Step.Database.Controllers
         public bool UserIsCmsAdmin(int machineId, int userId)
         {
             MachineUserModel muser = FindByUserId(machineId, userId);
-            // This reads Role without a null check, so a user who is not linked to the machine
-            // throws instead of returning false.
-            if (muser.Role.RoleId == 1 || muser.Role.RoleId == 2)
+            // A user who is not linked to the machine is not an admin.
+            if (muser?.Role.RoleId == 1 || muser?.Role.RoleId == 2)
                 return true;
             return false;
         }

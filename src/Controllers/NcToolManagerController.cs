@@ -499,13 +499,14 @@ namespace Step.Database.Controllers
 
         public DTOExportToolTableModel GetExportData()
         {
-            // The export carries no placement. Position fields are cleared on the returned shanks
-            // so an import never lands them in a magazine slot.
+            // The export carries no placement. Position fields are cleared on untracked copies of
+            // the shanks so an import never lands them in a magazine slot, and a later save keeps
+            // the real placement.
             return new DTOExportToolTableModel()
             {
                 Tools = FindTools(),
                 Families = FindFamilies(),
-                Shanks = FindShanks().Select(x =>
+                Shanks = dbCtx.Shanks.AsNoTracking().Include("MagazinePosition").ToList().Select(x =>
                 {
                     x.MagazineId = null;
                     x.PositionId = null;

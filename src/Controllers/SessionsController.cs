@@ -50,12 +50,12 @@ namespace Step.Database.Controllers
             MachineUserModel machineUser = null;
             using (MachinesUsersController machineController = new MachinesUsersController())
             {
-                // Returns null when the user has no link to the machine, and the next line then
-                // dereferences it.
+                // Returns null when the user has no link to the machine, who then has no sessions.
                 machineUser = machineController.FindByUserId(machineId, userId);
             }
 
-            DeleteUserSessions(machineUser.MachineUserId);
+            if (machineUser != null)
+                DeleteUserSessions(machineUser.MachineUserId);
         }
 
         public void Create(int machineUserId, string token)

@@ -246,7 +246,7 @@ namespace Step.Database.Controllers
                     };
 
                     return dtoUser;
-                }).Where(x => x.Role.Level < 100) // Remove CMS Connect users
+                }).Where(x => x.Role?.Level < 100) // Remove CMS Connect users and users not on this machine
                 .ToList();
             }
         }
