@@ -84,6 +84,10 @@ namespace Step.Database
                     ExceptionManager.ManageError(Constants.ERROR_LEVEL.ERROR, "Database not started", false);
                     return false;
                 }
+                finally
+                {
+                    databaseService.Dispose();
+                }
 
                 // The initializer is switched off so Entity Framework never creates or alters the
                 // schema by itself; schema changes come only from the migrator on the next line.
@@ -208,18 +212,20 @@ namespace Step.Database
         {
             // Opening SOFTWARE with write access and using CreateSubKey needs rights to write
             // under HKEY_LOCAL_MACHINE; without them this throws and startup reports the error.
-            RegistryKey rKeyLocalMachine = Registry.LocalMachine.OpenSubKey("SOFTWARE", true);
-            rKeyLocalMachine = rKeyLocalMachine.CreateSubKey("Taldaren").CreateSubKey("Active");
-            rKeyLocalMachine.SetValue("MachineUniqueId", uniqueId);
+            using (RegistryKey rKeySoftware = Registry.LocalMachine.OpenSubKey("SOFTWARE", true))
+            using (RegistryKey rKeyTaldaren = rKeySoftware.CreateSubKey("Taldaren"))
+            using (RegistryKey rKeyLocalMachine = rKeyTaldaren.CreateSubKey("Active"))
+                rKeyLocalMachine.SetValue("MachineUniqueId", uniqueId);
         }
 
         private static string ReadUniqueIdFromRegister()
         {
             // CreateSubKey is used even for reading, so the Taldaren\Active key is created if
             // missing and the read then returns null instead of throwing.
-            RegistryKey rKeyLocalMachine = Registry.LocalMachine.OpenSubKey("SOFTWARE", true);
-            rKeyLocalMachine = rKeyLocalMachine.CreateSubKey("Taldaren").CreateSubKey("Active");
-            return (string)rKeyLocalMachine.GetValue("MachineUniqueId");
+            using (RegistryKey rKeySoftware = Registry.LocalMachine.OpenSubKey("SOFTWARE", true))
+            using (RegistryKey rKeyTaldaren = rKeySoftware.CreateSubKey("Taldaren"))
+            using (RegistryKey rKeyLocalMachine = rKeyTaldaren.CreateSubKey("Active"))
+                return (string)rKeyLocalMachine.GetValue("MachineUniqueId");
         }
     }
 }

@@ -19,7 +19,7 @@ namespace System.ServiceProcess
         Paused = 7
     }
 
-    public class ServiceController
+    public class ServiceController : IDisposable
     {
         /// <summary>
         /// Where the service listens; the MySQL service's port on this machine.
@@ -49,6 +49,11 @@ namespace System.ServiceProcess
                 Thread.Sleep(250);
             }
         }
+
+        /// <summary>
+        /// Holds no handle: each status check opens and closes its own connection.
+        /// </summary>
+        public void Dispose() { }
 
         private static bool Accepts()
         {

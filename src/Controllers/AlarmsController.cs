@@ -224,10 +224,11 @@ namespace Step.Database.Controllers
 
         public void DeleteNote(int noteId)
         {
-            // If no note has this id, Remove receives null and throws.
+            // If no note has this id, nothing is removed.
             var note = FindNoteById(noteId);
 
-            dbCtx.AlarmsNotes.Remove(note);
+            if (note != null)
+                dbCtx.AlarmsNotes.Remove(note);
             dbCtx.SaveChanges();
         }
 

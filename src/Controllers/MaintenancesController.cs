@@ -127,7 +127,8 @@ namespace Step.Database.Controllers
         public void Delete(int maintId)
         {
             MaintenanceModel maint = FindById(maintId);
-            Delete(maint);
+            if (maint != null)
+                Delete(maint);
         }
 
         public void Delete(MaintenanceModel maint)
@@ -237,7 +238,8 @@ namespace Step.Database.Controllers
         public void DeleteNote(int noteId)
         {
             MaintenanceNoteModel note = FindNoteById(noteId);
-            dbCtx.MaintenancesNotes.Remove(note);
+            if (note != null)
+                dbCtx.MaintenancesNotes.Remove(note);
             dbCtx.SaveChanges();
         }
 

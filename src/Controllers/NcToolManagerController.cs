@@ -316,7 +316,7 @@ namespace Step.Database.Controllers
         public void DeleteTool(int toolId)
         {
             DbNcToolModel tool = FindTool(toolId);
-            // An unknown id is ignored here. DeleteFamily does not check for a missing family.
+            // An unknown id is ignored here, as in DeleteFamily and DeleteNcShank.
             if (tool != null)
                 DeleteTool(tool);
         }
@@ -355,8 +355,8 @@ namespace Step.Database.Controllers
         public void DeleteFamily(int famId)
         {
             DbNcFamilyModel fam = FindFamily(famId);
-            // Remove gets whatever FindFamily returned, including null for an unknown id.
-            dbCtx.Families.Remove(fam);
+            if (fam != null)
+                dbCtx.Families.Remove(fam);
             dbCtx.SaveChanges();
         }
 
@@ -392,7 +392,8 @@ namespace Step.Database.Controllers
         public DbNcShankModel DeleteNcShank(int shankId)
         {
             DbNcShankModel dbShank = this.FindShankWithTools(shankId);
-            DeleteNcShank(dbShank);
+            if (dbShank != null)
+                DeleteNcShank(dbShank);
             return dbShank;
         }
 

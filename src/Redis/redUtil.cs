@@ -823,16 +823,17 @@ namespace Step.Database.Redis
                 lg.Error($"Eccezione: {ex}");
             }
 
-            // When keysList still has empty slots or the multi-get fails, valList can be null or
-            // contain nulls; the loop below then stops at the first exception and keeps only the
-            // entries built before it.
+            // Slots left empty by keys deleted after the count are dropped. When the multi-get
+            // fails, valList is null; the loop below then stops at the first exception and keeps
+            // only the entries built before it.
+            keysList = keysList.Where(k => k != default(RedisKey)).ToArray();
             RedisValue[] valList = getRKeys(keysList);
 
             //popolamento lista
             int valCnt = 0;
             try
             {
-                for (int counter = 0; counter < n_cnt; counter++)
+                for (int counter = 0; counter < keysList.Length; counter++)
                 {
                     // A value that is not an integer, or is missing, becomes 0, since TryParse
                     // sets its out parameter to 0 on failure.
