@@ -41,8 +41,7 @@ namespace Step.Database.Controllers
 
         public List<PerformedMaintenanceModel> FindLastPerformedMaintenances()
         {
-            List<PerformedMaintenanceModel> perfMaints = new List<PerformedMaintenanceModel>();
-            perfMaints = dbCtx.PerformedMaintenances.Where(maintenances => maintenances.Date == dbCtx.PerformedMaintenances.Where(m1 => m1.MaintenanceId == maintenances.MaintenanceId).Select(m1 => m1.Date).Max())
+            List<PerformedMaintenanceModel> perfMaints = dbCtx.PerformedMaintenances.Where(maintenances => maintenances.Date == dbCtx.PerformedMaintenances.Where(m1 => m1.MaintenanceId == maintenances.MaintenanceId).Select(m1 => m1.Date).Max())
                                                     .Include("Maintainer")
                                                     .ToList();
             return perfMaints;
@@ -146,7 +145,7 @@ namespace Step.Database.Controllers
                 dbCtx.Maintenances.Remove(item);
             dbCtx.SaveChanges();
 
-            List<MaintenanceModel> toUpdateMaint = currMaintenancesInDb.Where(x => ServerConfig.MaintenancesConfig.Select(y => (int)y.Id).Contains((int)x.MaintenanceId)).ToList();
+            List<MaintenanceModel> toUpdateMaint = currMaintenancesInDb.Where(x => ServerConfig.MaintenancesConfig.Select(y => y.Id).Contains(x.MaintenanceId)).ToList();
             if (toUpdateMaint != null)
             {
                 foreach (var item in toUpdateMaint)

@@ -153,8 +153,8 @@ namespace Step.Database.Controllers
                     // The space a shank occupies is the widest right side and the widest left side
                     // over all its tool families. The two can come from different families, e.g.
                     // rights 10 and 25 with lefts 30 and 5 give 25 and 30.
-                    item.MaxRight = (int)children.Max(x => x.RightSize);
-                    item.MaxLeft = (int)children.Max(x => x.LeftSize);
+                    item.MaxRight = children.Max(x => x.RightSize);
+                    item.MaxLeft = children.Max(x => x.LeftSize);
                 }
             }
             return items;
@@ -183,8 +183,8 @@ namespace Step.Database.Controllers
             List<DbNcFamilyModel> items = FindFamiliesByShankId(shankId);
             // Max on an empty sequence throws, so this needs a shank with at least one tool whose
             // family exists.
-            maxRight = (int)items.Max(x => x.RightSize);
-            maxLeft = (int)items.Max(x => x.LeftSize);
+            maxRight = items.Max(x => x.RightSize);
+            maxLeft = items.Max(x => x.LeftSize);
         }
 
         public List<DTONcMagazinePositionModel> GetMagazinePositions(byte magId)
@@ -419,9 +419,9 @@ namespace Step.Database.Controllers
             // This sets both the current and the origin placement.
             dbCtx.Shanks.Attach(shank);
             shank.MagazineId = magazineId;
-            shank.PositionId = (int)positionId;
+            shank.PositionId = positionId;
             shank.OriginMagazineId = magazineId;
-            shank.OriginPositionId = (int)positionId;
+            shank.OriginPositionId = positionId;
             dbCtx.SaveChanges();
             return FindMagazinePosition(magazineId, positionId);
         }
@@ -434,7 +434,7 @@ namespace Step.Database.Controllers
         {
             dbCtx.Shanks.Attach(shank);
             shank.MagazineId = magazineId;
-            shank.PositionId = (int)positionId;
+            shank.PositionId = positionId;
             dbCtx.SaveChanges();
             return FindMagazinePosition(magazineId, positionId);
         }

@@ -45,7 +45,6 @@ namespace Step.Database.Controllers
                 var subkeys = new Dictionary<int, string>();
                 if (softkeyConfig.Type == SOFTKEY_TYPE.CustomFeedback && softkeyConfig.SubKeys != null)
                 {
-                    subkeys = new Dictionary<int, string>();
                     foreach (SubKeysModel subkey in softkeyConfig.SubKeys)
                     {
                         // Dictionary.Add throws if two subkeys share the same Id.

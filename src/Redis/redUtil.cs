@@ -555,8 +555,7 @@ namespace Step.Database.Redis
                     int counter = 0;
                     foreach (var item in hashFields)
                     {
-                        HashEntry hv = new HashEntry();
-                        hv = new HashEntry(item.Key, item.Value);
+                        HashEntry hv = new HashEntry(item.Key, item.Value);
                         hfields[counter] = hv;
                         counter += 1;
                     }
@@ -592,8 +591,7 @@ namespace Step.Database.Redis
                     int counter = 0;
                     foreach (var item in hashListKVP)
                     {
-                        HashEntry hv = new HashEntry();
-                        hv = new HashEntry(item.Key, item.Value);
+                        HashEntry hv = new HashEntry(item.Key, item.Value);
                         hfields[counter] = hv;
                         counter += 1;
                     }
@@ -628,8 +626,7 @@ namespace Step.Database.Redis
 
                 foreach (var item in hashFields)
                 {
-                    HashEntry hv = new HashEntry();
-                    hv = new HashEntry(item.Key, item.Value);
+                    HashEntry hv = new HashEntry(item.Key, item.Value);
                     hfields[counter] = hv;
                     counter += 1;
                 }
