@@ -76,7 +76,7 @@ namespace Step.Database.Controllers
         {
             MachineUserModel muser = FindByUserId(machineId, userId);
             // A user who is not linked to the machine is not an admin.
-            if (muser?.Role.RoleId == 1 || muser?.Role.RoleId == 2)
+            if (muser?.Role.RoleId == (int)Constants.ROLE_IDS.SERVICE || muser?.Role.RoleId == (int)Constants.ROLE_IDS.UT)
                 return true;
             return false;
         }

@@ -92,7 +92,7 @@ namespace Step.Database.Controllers
                     Status = (Model.Constants.QUEUE_ITEM_STATUS)item.Status
                 });
                 // Set the index of the queue to the current item if the item isn't the setup program and its process isn't in setupDone.
-                if (item.Status != 3 && !setupDone.Contains(item.Process))
+                if (item.Status != (int)Model.Constants.QUEUE_ITEM_STATUS.SETUP && !setupDone.Contains(item.Process))
                 {
                     // Id is 1-based and the running index is 0-based, so Id 3 restores as index 2.
                     // This relies on Ids matching list positions, which UpdateQueueIdsAndSave
@@ -100,9 +100,9 @@ namespace Step.Database.Controllers
                     QueueRunningIndexes[item.Process] = item.Id - 1;
                     setupDone.Add(item.Process);
                 }
-                // Runs after the setup check, so a status-1 item overrides the first non-setup
+                // Runs after the setup check, so a running item overrides the first non-setup
                 // position of its process.
-                if (item.Status == 1) QueueRunningIndexes[item.Process] = item.Id - 1;
+                if (item.Status == (int)Model.Constants.QUEUE_ITEM_STATUS.RUNNING) QueueRunningIndexes[item.Process] = item.Id - 1;
             }
         }
 
